@@ -53,7 +53,10 @@ namespace SolvaVex
             // Each view is built once and reused, so its state survives between openings and the
             // model passed on later calls is ignored.
             if (m_network_settings == null)
+            {
                 m_network_settings = new NetworkSettings(solvavex_model);
+                m_network_settings.RequestApplicationRestart += OnRequestApplicationRestart;
+            }
             SetContentView(m_network_settings);
         }
 
@@ -88,7 +91,10 @@ namespace SolvaVex
         public void OpenSystemInfo(SolvaVexModel solvavex_model, string quantum_3_app_path)
         {
             if (m_system_information == null)
+            {
                 m_system_information = new SystemInformation(solvavex_model,quantum_3_app_path);
+                m_system_information.RequestApplicationRestart += OnRequestApplicationRestart;
+            }
             SetContentView(m_system_information);
         }
 
@@ -126,6 +132,14 @@ namespace SolvaVex
                 // null event args.
                 WindowClosed(this, null);
             }
+        }
+
+        /// <summary>
+        /// Ends SolvaVex with the code that tells the system around it what to restart.
+        /// </summary>
+        private void OnRequestApplicationRestart(object sender, RequestApplicationRestartArgs args)
+        {
+            System.Windows.Application.Current.Shutdown((int)args.exit_code);
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using SolvaVex.Resources;
 
 namespace SolvaVex
 {

@@ -246,6 +246,20 @@ namespace SolvaVex.Common
         public static readonly DependencyProperty AddressProperty =
             DependencyProperty.Register("Address", typeof(string), typeof(NetworkAddressEntry), new PropertyMetadata(null, onAddressChanged));
 
+        /// <summary>
+        /// The XAML sets Address on its own root in attached form, which the markup compiler
+        /// resolves through these accessors.
+        /// </summary>
+        public static string GetAddress(DependencyObject element)
+        {
+            return (string)element.GetValue(AddressProperty);
+        }
+
+        public static void SetAddress(DependencyObject element, string value)
+        {
+            element.SetValue(AddressProperty, value);
+        }
+
         static void onAddressChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
         {
             NetworkAddressEntry instance = (NetworkAddressEntry)dependencyObject;

@@ -11,5 +11,39 @@ namespace SolvaVex.Properties {
                 return defaultInstance;
             }
         }
+
+        /// <summary>
+        /// Where the engine is asked for and given its address. The broadcast address reaches the
+        /// engine wherever it sits on the console's network.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("255.255.255.255")]
+        public string EngineAddress {
+            get {
+                return ((string)(this["EngineAddress"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("5050")]
+        public int EnginePort {
+            get {
+                return ((int)(this["EnginePort"]));
+            }
+        }
+
+        /// <summary>
+        /// The build server that lists the console app's builds and serves their packages.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://buildserver.example/consoleapp/")]
+        public string BuildServerUrl {
+            get {
+                return ((string)(this["BuildServerUrl"]));
+            }
+        }
     }
 }

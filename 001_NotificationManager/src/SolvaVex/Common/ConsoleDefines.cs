@@ -16,6 +16,16 @@ namespace SolvaVex.Common
             Quantum338 = 0x510152
         }
 
+        /// <summary>
+        /// The maker of the console's PC board, which decides how the board is queried.
+        /// </summary>
+        public enum ConsolePcManufacturerType
+        {
+            Unknown,
+            Advantech,
+            Congatec
+        }
+
         public static Color GetConsoleColour(ConsoleType console_type, bool semi_transparent)
         {
             // The alpha prefix is 80 for semi-transparent and FF for opaque, and the six RGB
@@ -80,6 +90,12 @@ namespace SolvaVex.Common
             // This strips "uantum" from the short name, so "Quantum2" becomes "Q2" and the Unknown
             // type's "Quantum" becomes "Q".
             return GetConsoleShortName(console_type).Replace("uantum", "");
+        }
+
+        public static string GetConsoleExeName(ConsoleType console_type)
+        {
+            // The console app is named after the short name, so Quantum338 runs "Quantum3.exe".
+            return GetConsoleShortName(console_type) + ".exe";
         }
     }
 }

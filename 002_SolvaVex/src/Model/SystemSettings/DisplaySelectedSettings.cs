@@ -4,7 +4,7 @@ namespace SolvaVex.Model.SystemSettings
     /// Holds one user's choices for an external screen. The three values are indices into
     /// GetResolutions, GetPositions and GetOrientations, and all start at 0.
     /// </summary>
-    internal class DisplaySelectedSettings
+    public class DisplaySelectedSettings
     {
         public DisplaySelectedSettings(string display_name)
         {

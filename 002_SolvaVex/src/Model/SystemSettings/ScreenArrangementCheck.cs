@@ -1,6 +1,5 @@
 using SolvaVex.Common;
 using System.Windows.Forms;
-using SolvaVex.NET;
 using System.Net.NetworkInformation;
 using System.Management;
 using SolvaVex.Model;
