@@ -224,8 +224,9 @@ namespace SolvaVex.Common
         /// <param name="e"></param>
         void onFieldTextChanged(object sender, TextChangedEventArgs e)
         {
-            // Every edit pushes the combined text into Address, which feeds the EthernetAddress
-            // binding. onAddressChanged then finds it equal to the fields and leaves them alone.
+            // Every edit pushes the combined text into Address, which feeds its binding (the
+            // network panel binds it to the model). onAddressChanged then finds it equal to the
+            // fields and leaves them alone.
             Address = readAddressFromFields();
         }
 
