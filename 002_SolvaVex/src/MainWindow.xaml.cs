@@ -22,20 +22,7 @@ namespace SolvaVex
         public MainWindow()
         {
             string[] args = Environment.GetCommandLineArgs();
-            ConsoleDefines.ConsoleType console_type = ConsoleDefines.ConsoleType.Unknown;
-            try
-            {
-                int arg_consoletype = Convert.ToInt32(args.Length > 1 ? args[1] : "0x00", 16);
-                if (Enum.IsDefined(typeof(ConsoleDefines.ConsoleType), arg_consoletype))
-                {
-                    console_type = (ConsoleDefines.ConsoleType)arg_consoletype;
-                }
-            }
-            catch (Exception)
-            {
-            }
-
-            m_solvavex_model = new SolvaVexModel(console_type);
+            m_solvavex_model = new SolvaVexModel(ConsoleDefines.ParseConsoleType(args.Length > 1 ? args[1] : "0x00"));
             DataContext = m_solvavex_model;
             InitializeComponent();
         }

@@ -17,5 +17,15 @@ namespace SolvaVex.Tests
             Assert.Equal(id_name, ConsoleDefines.GetConsoleIDName(console_type));
             Assert.Equal(exe_name, ConsoleDefines.GetConsoleExeName(console_type));
         }
+
+        [Theory]
+        [InlineData("0x5100E1", ConsoleDefines.ConsoleType.Quantum225)]
+        [InlineData("510152", ConsoleDefines.ConsoleType.Quantum338)]
+        [InlineData("0x123456", ConsoleDefines.ConsoleType.Unknown)]
+        [InlineData("not hex", ConsoleDefines.ConsoleType.Unknown)]
+        public void TheConsoleTypeIsReadInHex(string argument, ConsoleDefines.ConsoleType console_type)
+        {
+            Assert.Equal(console_type, ConsoleDefines.ParseConsoleType(argument));
+        }
     }
 }

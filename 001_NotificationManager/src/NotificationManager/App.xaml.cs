@@ -13,20 +13,7 @@ namespace NotificationManager
         private void OnStartUp(object sender, StartupEventArgs e)
         {
             string notification_text = (e.Args.Length > 0) ? e.Args[0] : "";
-            ConsoleDefines.ConsoleType console_type = ConsoleDefines.ConsoleType.Unknown;
-            try
-            {
-                // Base 16 accepts an optional "0x" prefix, so "0x5100E1" and "5100E1" both parse
-                // to Quantum225.
-                int arg_consoletype = Convert.ToInt32(e.Args.Length > 1 ? e.Args[1] : "0x00", 16);
-                if (Enum.IsDefined(typeof(ConsoleDefines.ConsoleType), arg_consoletype))
-                {
-                    console_type = (ConsoleDefines.ConsoleType)arg_consoletype;
-                }
-            }
-            catch (Exception)
-            {
-            }
+            ConsoleDefines.ConsoleType console_type = ConsoleDefines.ParseConsoleType(e.Args.Length > 1 ? e.Args[1] : "0x00");
 
             MainWindow window = new MainWindow(notification_text, console_type);
             window.Show();

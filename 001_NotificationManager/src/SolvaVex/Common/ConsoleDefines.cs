@@ -26,6 +26,30 @@ namespace SolvaVex.Common
             Congatec
         }
 
+        /// <summary>
+        /// Reads the console type from a command-line argument in hex. Bad or undefined values
+        /// fall back to Unknown without failing.
+        /// </summary>
+        public static ConsoleType ParseConsoleType(string hex_console_type)
+        {
+            ConsoleType console_type = ConsoleType.Unknown;
+            try
+            {
+                // Base 16 accepts an optional "0x" prefix, so "0x5100E1" and "5100E1" both parse
+                // to Quantum225.
+                int arg_consoletype = Convert.ToInt32(hex_console_type, 16);
+                if (Enum.IsDefined(typeof(ConsoleType), arg_consoletype))
+                {
+                    console_type = (ConsoleType)arg_consoletype;
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+            return console_type;
+        }
+
         public static Color GetConsoleColour(ConsoleType console_type, bool semi_transparent)
         {
             // The alpha prefix is 80 for semi-transparent and FF for opaque, and the six RGB
