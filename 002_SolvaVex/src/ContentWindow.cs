@@ -128,6 +128,8 @@ namespace SolvaVex
             if (proceed)
             {
                 Visibility = System.Windows.Visibility.Collapsed;
+                // The view leaves the tree, so the next opening loads it again.
+                content_control.Content = null;
                 // Raised only once the close goes ahead, with the window already collapsed and
                 // null event args.
                 WindowClosed(this, null);
