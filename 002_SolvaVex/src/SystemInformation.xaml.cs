@@ -135,21 +135,22 @@ namespace SolvaVex
             if(File.Exists(m_install_log_path))
             {
                 string line = "";
-                // The reader is not disposed, so the log file stays open until finalisation.
-                StreamReader r = new StreamReader(m_install_log_path);
-                while ((line = r.ReadLine()) != null)
+                using (StreamReader r = new StreamReader(m_install_log_path))
                 {
-                    // The search text depends only on the console ID, so it is the same on every
-                    // pass of the loop.
-                    string find_text = "ZenbeNia " + m_solvavex_model.ConsoleModel.ConsoleIDName + " Windows 10 IoT Enterprise";
-                    if (line.Contains(find_text) && line.Contains("-"))
+                    while ((line = r.ReadLine()) != null)
                     {
-                        line = line.Replace(@" ", string.Empty);
-                        // Always true once a dash is present, since IndexOf returns a position
-                        // inside the string; a trailing dash returns an empty string.
-                        if (line.Length > line.IndexOf("-"))
+                        // The search text depends only on the console ID, so it is the same on every
+                        // pass of the loop.
+                        string find_text = "ZenbeNia " + m_solvavex_model.ConsoleModel.ConsoleIDName + " Windows 10 IoT Enterprise";
+                        if (line.Contains(find_text) && line.Contains("-"))
                         {
-                            return line.Remove(0, line.IndexOf("-") + 1);
+                            line = line.Replace(@" ", string.Empty);
+                            // Always true once a dash is present, since IndexOf returns a position
+                            // inside the string; a trailing dash returns an empty string.
+                            if (line.Length > line.IndexOf("-"))
+                            {
+                                return line.Remove(0, line.IndexOf("-") + 1);
+                            }
                         }
                     }
                 }
@@ -160,14 +161,13 @@ namespace SolvaVex
 
         /// <summary>
         /// Matches by substring of the drive root such as "C:\", taking the first match. A missing
-        /// drive gives 0. Querying a drive that is not ready throws, which the constructor
-        /// swallows.
+        /// drive, or one that is not ready, gives 0.
         /// </summary>
         private float ReadDriveTotalSpace(string drive_name)
         {
             foreach (DriveInfo drive in DriveInfo.GetDrives())
             {
-                if (drive.Name.Contains(drive_name))
+                if (drive.Name.Contains(drive_name) && drive.IsReady)
                 {
                     return this.ToGigaBytes(drive.TotalSize);
                 }
@@ -180,7 +180,7 @@ namespace SolvaVex
         {
             foreach (DriveInfo drive in DriveInfo.GetDrives())
             {
-                if (drive.Name.Contains(drive_name))
+                if (drive.Name.Contains(drive_name) && drive.IsReady)
                 {
                     return this.ToGigaBytes(drive.AvailableFreeSpace);
                 }
@@ -339,7 +339,8 @@ namespace SolvaVex
 
         /// <summary>
         /// Runs on a worker thread. A result of 0 means success and 1 means the file vanished after
-        /// it was chosen. Any other value comes from the coms object.
+        /// it was chosen. -1 means the update could not be started, for example with no board
+        /// connection. Any other value comes from the coms object.
         /// </summary>
         private void StartBiosUpdate(object sender, DoWorkEventArgs e)
         {
@@ -354,14 +355,14 @@ namespace SolvaVex
                         return;
                     }
 
-                    // If the coms object was never created, this throws. The swallowed exception
-                    // leaves Result null, and the cast in the completion handler then fails.
+                    // If the coms object was never created, this throws, and the catch reports
+                    // the failure.
                     e.Result = this.m_pc_coms.startBiosUpdate(updatefile_path);
                 }
             }
             catch (Exception)
             {
-
+                e.Result = -1;
             }
         }
 
@@ -416,8 +417,8 @@ namespace SolvaVex
         }
 
         /// <summary>
-        /// Same result rules as the BIOS path: 0 means success and 1 means the chosen file is
-        /// missing.
+        /// Same result rules as the BIOS path: 0 means success, 1 means the chosen file is
+        /// missing and -1 that the update could not be started.
         /// </summary>
         private void StartBoardFirmwareUpdate(object sender, DoWorkEventArgs e)
         {
@@ -436,7 +437,7 @@ namespace SolvaVex
             }
             catch (Exception)
             {
-
+                e.Result = -1;
             }
         }
 

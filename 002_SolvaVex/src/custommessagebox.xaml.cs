@@ -72,24 +72,30 @@ namespace SolvaVex
                 double mainWindow_orig_opacity = mainWindow.Opacity;
 
                 // Dims the main window to at most 0.2 opacity and leaves an already lower value
-                // alone. The original value is restored after the dialog closes.
+                // alone. The original value is restored after the dialog closes, or fails.
                 if (mainWindow.Opacity > 0.2)
                     mainWindow.Opacity = 0.2;
 
-                CustomMessageBox messageBox = new CustomMessageBox(colour, type);
-                // Centering uses only the main window's size, e.g. a 1920x1080 main window and the
-                // 600x300 box give Top 390 and Left 660.
-                messageBox.Loaded += delegate (object sender, RoutedEventArgs e)
+                try
                 {
-                    ((CustomMessageBox)sender).Top = (mainWindow.Height - messageBox.Height) / 2;//center msgBox in Y-axis
-                    ((CustomMessageBox)sender).Left = (mainWindow.Width - messageBox.Width) / 2;//center msgBox in X-axis
-                };
-                messageBox.title.Text = title;
-                messageBox.message.Text = message;
-                // ShowDialog blocks until DialogResult is set. It returns true for OK or Yes, and
-                // false for No, the X button or Escape.
-                return_value = (bool)messageBox.ShowDialog();
-                mainWindow.Opacity = mainWindow_orig_opacity;
+                    CustomMessageBox messageBox = new CustomMessageBox(colour, type);
+                    // Centering uses only the main window's size, e.g. a 1920x1080 main window and the
+                    // 600x300 box give Top 390 and Left 660.
+                    messageBox.Loaded += delegate (object sender, RoutedEventArgs e)
+                    {
+                        ((CustomMessageBox)sender).Top = (mainWindow.Height - messageBox.Height) / 2;//center msgBox in Y-axis
+                        ((CustomMessageBox)sender).Left = (mainWindow.Width - messageBox.Width) / 2;//center msgBox in X-axis
+                    };
+                    messageBox.title.Text = title;
+                    messageBox.message.Text = message;
+                    // ShowDialog blocks until DialogResult is set. It returns true for OK or Yes, and
+                    // false for No, the X button or Escape.
+                    return_value = (bool)messageBox.ShowDialog();
+                }
+                finally
+                {
+                    mainWindow.Opacity = mainWindow_orig_opacity;
+                }
             }
             catch (Exception)
             {

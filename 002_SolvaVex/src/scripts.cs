@@ -123,12 +123,14 @@ namespace SolvaVex
             bool value = true;
             try
             {
-                PowerShell ps = PowerShell.Create();
-                ps.AddScript(commands); 
-                var outputCollection = ps.Invoke();
-                if (outputCollection.Count == 1)
+                using (PowerShell ps = PowerShell.Create())
                 {
-                    value = Convert.ToBoolean(outputCollection[0].ToString());
+                    ps.AddScript(commands); 
+                    var outputCollection = ps.Invoke();
+                    if (outputCollection.Count == 1)
+                    {
+                        value = Convert.ToBoolean(outputCollection[0].ToString());
+                    }
                 }
             }
             catch (Exception) {}
@@ -145,14 +147,16 @@ namespace SolvaVex
             var return_values = new List<string>();
             try
             {
-                PowerShell ps = PowerShell.Create();
-                ps.AddScript(commands); 
-                var outputCollection = ps.Invoke();
-                if (outputCollection.Count > 0)
+                using (PowerShell ps = PowerShell.Create())
                 {
-                    foreach(PSObject outputItem in outputCollection)
+                    ps.AddScript(commands); 
+                    var outputCollection = ps.Invoke();
+                    if (outputCollection.Count > 0)
                     {
-                        return_values.Add(outputItem.ToString());
+                        foreach(PSObject outputItem in outputCollection)
+                        {
+                            return_values.Add(outputItem.ToString());
+                        }
                     }
                 }
             }

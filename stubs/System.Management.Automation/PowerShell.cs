@@ -23,7 +23,7 @@ using System.Text;
 
 namespace System.Management.Automation
 {
-    public sealed class PowerShell
+    public sealed class PowerShell : IDisposable
     {
         private readonly List<string> m_scripts = new List<string>();
 
@@ -53,6 +53,11 @@ namespace System.Management.Automation
                 }
             }
             return output;
+        }
+
+        public void Dispose()
+        {
+            m_scripts.Clear();
         }
     }
 

@@ -265,7 +265,8 @@ int EnumDisplaySettingsW(const WCHAR *name, uint32_t mode_num, DEVMODEW *dm)
 {
     load();
     display_t *d = find_display(name);
-    if (!d)
+    /* As Windows asks, the caller sets dmSize to say how much of the structure it has. */
+    if (!d || dm->dmSize < sizeof *dm)
         return 0;
     /* The registry copy is not kept apart: it is the current mode. */
     if (mode_num == ENUM_CURRENT_SETTINGS || mode_num == ENUM_REGISTRY_SETTINGS) {

@@ -106,6 +106,22 @@ namespace SolvaVex.Tests
         }
 
         [Fact]
+        public void AnOutOfRangeResolutionFailsAndTurnsNoScreenOff()
+        {
+            using (StandInMachine.Displays(Master, External(2, 512, "1920x1080", "0,-1080"), External(3, 768, "1920x1080", "-1920,0")))
+            {
+                List<DisplaySelectedSettings> selections = new List<DisplaySelectedSettings>
+                {
+                    new DisplaySelectedSettings(@"\\.\DISPLAY2"),
+                    new DisplaySelectedSettings(@"\\.\DISPLAY3") { SelectedResolution = 3, SelectedPosition = 1 }
+                };
+
+                Assert.Equal(DisplayManager.ErrorCode.UnknownError, Read().ApplySettings(selections));
+                Assert.Equal(new Rect(-1920, 0, 1920, 1080), Read().GetDisplayRect(@"\\.\DISPLAY3"));
+            }
+        }
+
+        [Fact]
         public void WithoutDisplaysNothingIsApplied()
         {
             using (StandInMachine.Displays())

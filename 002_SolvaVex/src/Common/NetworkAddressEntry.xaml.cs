@@ -267,12 +267,12 @@ namespace SolvaVex.Common
 
             // We need to check whether the caller set the value since we also get notified if the text change was caused by
             // our readAddressFromFields call when a user types something.
-            if (instance.Address != instance.readAddressFromFields())
+            if (instance.Address != null && instance.Address != instance.readAddressFromFields())
             {
                 string[] fields = instance.Address.Split('.');
 
                 // Only four-part values reach the fields. Other values stay in Address while the
-                // fields keep their old text.
+                // fields keep their old text, as they do for null.
                 if (fields.Length == 4)
                 {
                     instance.field_0.Text = fields[0];

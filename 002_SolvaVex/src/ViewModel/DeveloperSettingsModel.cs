@@ -250,6 +250,7 @@ namespace SolvaVex.ViewModel
                 {
                     filter = param as string;
                 }
+                this.IsBusy = true;
                 this.m_read_builds_worker.RunWorkerAsync(filter);
             }
         }
@@ -364,7 +365,8 @@ namespace SolvaVex.ViewModel
             catch (Exception ex)
             {
                 // Any thrown failure, including from mapping the share or a copy, is reported
-                // through the same event with the exception text.
+                // through the same event with the exception text, once the share is unmapped.
+                Scripts.RunPowerShellCommand("Remove-SmbMapping -LocalPath 'X:' -Force");
                 command_finished_event_args.success = false;
                 command_finished_event_args.message = ex.Message;
                 this.firmwareUpdateFinished(this, command_finished_event_args);
@@ -379,7 +381,7 @@ namespace SolvaVex.ViewModel
 
         public void OnApplyingAdapterSettingsStarted(object sender, EventArgs e)
         {
-            this.IsBusy = false;
+            this.IsBusy = true;
         }
 
         private void OnApplyingAdapterSettingsFinished(object sender, ApplyAdapterSettingsFinishedArgs e)

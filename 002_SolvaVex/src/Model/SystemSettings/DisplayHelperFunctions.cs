@@ -362,6 +362,7 @@ namespace SolvaVex.Model.SystemSettings
         public static List<DisplayResolution> GetSupportedDisplayResolutions(string display_name)
         {
             WinApiDisplayFunctions.DEVMODE device_mode = new WinApiDisplayFunctions.DEVMODE();
+            device_mode.dmSize = (Int16)System.Runtime.InteropServices.Marshal.SizeOf(device_mode);
             List<DisplayResolution> resolutions = new List<DisplayResolution>();
             
             for (UInt32 mode_num = 0; WinApiDisplayFunctions.EnumDisplaySettings(display_name, mode_num, ref device_mode); mode_num++)

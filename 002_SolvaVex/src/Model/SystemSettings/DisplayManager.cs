@@ -399,8 +399,8 @@ namespace SolvaVex.Model.SystemSettings
         /// <summary>
         /// Main, left and right screens get their preferred size at fixed offsets: left at x =
         /// -width, right at x = main width. An external screen with no user entry is left out,
-        /// which makes ApplySettings turn it off. Any exception returns whatever was collected up
-        /// to that point.
+        /// which makes ApplySettings turn it off. Any exception, such as an empty resolution list
+        /// or an index out of its range, returns an empty list, so ApplySettings touches no screen.
         /// </summary>
         private List<Settings> GetSettingsToApply(List<DisplaySelectedSettings> selected_settings)
         {
@@ -415,8 +415,8 @@ namespace SolvaVex.Model.SystemSettings
                 {
                     if (kvp.Value.m_display_type == ScreenId.Master)
                     {
-                        // An empty resolution list throws here, and the catch then returns only
-                        // the settings collected so far.
+                        // An empty resolution list throws here, and the catch then returns an
+                        // empty list.
                         master_width = kvp.Value.m_resolutions[kvp.Value.m_preferred_resolution_index].width;
                     }
                     else if (kvp.Value.m_display_type == ScreenId.Left)
@@ -499,7 +499,7 @@ namespace SolvaVex.Model.SystemSettings
             }
             catch(Exception)
             {
-
+                collated_settings.Clear();
             }
 
             return collated_settings;
