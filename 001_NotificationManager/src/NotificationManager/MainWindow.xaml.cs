@@ -95,32 +95,32 @@ namespace NotificationManager
             Storyboard entering_storyboard = new Storyboard();
             // This slides the border in from the left, going from -400 (its full width, off the
             // canvas) to 0.
-            DoubleAnimation storyboard = new DoubleAnimation
+            DoubleAnimation slide_animation = new DoubleAnimation
             {
                 From = -notification_border.Width,
                 To = 0,
                 Duration = new Duration(TimeSpan.FromMilliseconds(300))
             };
-            Storyboard.SetTargetName(storyboard, notification_border.Name);
-            Storyboard.SetTargetProperty(storyboard, new PropertyPath("(Canvas.Left)"));
+            Storyboard.SetTargetName(slide_animation, notification_border.Name);
+            Storyboard.SetTargetProperty(slide_animation, new PropertyPath("(Canvas.Left)"));
 
-            entering_storyboard.Children.Add(storyboard);
+            entering_storyboard.Children.Add(slide_animation);
             entering_storyboard.Begin(notification_border);
         }
 
         private void StartExitAnimation()
         {
             Storyboard exit_storyboard = new Storyboard();
-            DoubleAnimation storyboard = new DoubleAnimation
+            DoubleAnimation slide_animation = new DoubleAnimation
             {
                 From = Canvas.GetLeft(notification_border),
                 To = -notification_border.Width,
                 Duration = new Duration(TimeSpan.FromMilliseconds(300))
             };
-            Storyboard.SetTargetName(storyboard, notification_border.Name);
-            Storyboard.SetTargetProperty(storyboard, new PropertyPath("(Canvas.Left)"));
+            Storyboard.SetTargetName(slide_animation, notification_border.Name);
+            Storyboard.SetTargetProperty(slide_animation, new PropertyPath("(Canvas.Left)"));
 
-            exit_storyboard.Children.Add(storyboard);
+            exit_storyboard.Children.Add(slide_animation);
             exit_storyboard.Completed += NotificationExitAnimationCompleted;
             exit_storyboard.Begin(notification_border);
         }
