@@ -513,9 +513,9 @@ namespace SolvaVex.Model.SystemSettings
 
             foreach(KeyValuePair<string, Information> kvp in m_information_list)
             {
-                // Index 4 means disconnected, and disconnected displays get no label. External
-                // labels are numbered 1, 2, … in dictionary order.
-                if (kvp.Value.m_current_orientation_index != 4)
+                // Disconnected displays get no label. External labels are numbered 1, 2, … in
+                // dictionary order.
+                if (kvp.Value.m_current_orientation_index != (int)DisplayOrientation.DisplayDisconnected)
                 {
                     string result = kvp.Value.m_display_type.ToString();
 
