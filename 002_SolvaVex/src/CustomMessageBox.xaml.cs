@@ -67,8 +67,7 @@ namespace SolvaVex
             bool return_value = false;
             try
             {
-                Application appLocal = System.Windows.Application.Current;
-                Window mainWindow = appLocal.MainWindow;
+                Window mainWindow = Application.Current.MainWindow;
                 double mainWindow_orig_opacity = mainWindow.Opacity;
 
                 // Dims the main window to at most 0.2 opacity and leaves an already lower value

@@ -81,10 +81,9 @@ namespace SolvaVex.Common
         {
             try
             {
-                Regex digits_only_regex = m_digits_only_regex;
                 // The pattern matches any run of non-digits, so no match means all digits. An
                 // empty string also counts as a number.
-                return !digits_only_regex.IsMatch(text);
+                return !m_digits_only_regex.IsMatch(text);
             }
             catch (Exception)
             {

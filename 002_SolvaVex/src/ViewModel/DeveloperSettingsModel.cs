@@ -111,7 +111,7 @@ namespace SolvaVex.ViewModel
             this.m_update_dmi_firmware_command = new DeveloperCommand(OnUpdateDmiFirmwareCommand);
             this.m_update_engine_firmware_command = new DeveloperCommand(OnUpdateEngineFirmwareCommand);
             this.m_update_host_firmware_command = new DeveloperCommand(OnUpdateHostFirmwareCommand);
-            this.m_update_utility_apps_command = new DeveloperCommand(OnUpdateUtiltyAppsCommand);
+            this.m_update_utility_apps_command = new DeveloperCommand(OnUpdateUtilityAppsCommand);
 
             // Initialise the worker threads.
             this.m_read_builds_worker.DoWork += new DoWorkEventHandler(StartReadingLatestConsoleAppBuilds);
@@ -271,36 +271,36 @@ namespace SolvaVex.ViewModel
         private void OnUpdateDmiFirmwareCommand(object param)
         {
             // The local destination paths are keyed by the console's short name.
-            string console_exe_name = this.m_solvavex_model.ConsoleModel.ConsoleShortName;
+            string console_short_name = this.m_solvavex_model.ConsoleModel.ConsoleShortName;
 
             UpdateFirmware(DeveloperSettings.DeveloperUpdateFilePaths.ChessingtonNetworkDmiPath,
-                DeveloperSettings.DeveloperUpdateFilePaths.GetLocalDmiPath(console_exe_name));
+                DeveloperSettings.DeveloperUpdateFilePaths.GetLocalDmiPath(console_short_name));
         }
 
         private void OnUpdateEngineFirmwareCommand(object param)
         {
-            string console_exe_name = this.m_solvavex_model.ConsoleModel.ConsoleShortName;
+            string console_short_name = this.m_solvavex_model.ConsoleModel.ConsoleShortName;
             
             UpdateFirmware(DeveloperSettings.DeveloperUpdateFilePaths.ChessingtonNetworkEngineeringPath,
-                DeveloperSettings.DeveloperUpdateFilePaths.GetLocalEnginePath(console_exe_name));
+                DeveloperSettings.DeveloperUpdateFilePaths.GetLocalEnginePath(console_short_name));
         }
 
         private void OnUpdateHostFirmwareCommand(object param)
         {
-            string console_exe_name = this.m_solvavex_model.ConsoleModel.ConsoleShortName;
+            string console_short_name = this.m_solvavex_model.ConsoleModel.ConsoleShortName;
 
             // Host firmware and utility apps are browsed from the same engineering share path as
             // engine firmware; only the local destination differs.
             UpdateFirmware(DeveloperSettings.DeveloperUpdateFilePaths.ChessingtonNetworkEngineeringPath,
-                DeveloperSettings.DeveloperUpdateFilePaths.GetLocalHostPath(console_exe_name));
+                DeveloperSettings.DeveloperUpdateFilePaths.GetLocalHostPath(console_short_name));
         }
 
-        private void OnUpdateUtiltyAppsCommand(object param)
+        private void OnUpdateUtilityAppsCommand(object param)
         {
-            string console_exe_name = this.m_solvavex_model.ConsoleModel.ConsoleShortName;
+            string console_short_name = this.m_solvavex_model.ConsoleModel.ConsoleShortName;
 
             UpdateFirmware(DeveloperSettings.DeveloperUpdateFilePaths.ChessingtonNetworkEngineeringPath,
-                DeveloperSettings.DeveloperUpdateFilePaths.GetLocalRootPath(console_exe_name));
+                DeveloperSettings.DeveloperUpdateFilePaths.GetLocalRootPath(console_short_name));
         }
 
         private void UpdateFirmware(string initial_source_directory, string destination_directory)
@@ -332,8 +332,6 @@ namespace SolvaVex.ViewModel
                 // FileNames empty and skips copying.
                 if (file_browser.ShowDialog() == DialogResult.OK && File.Exists(file_browser.FileName))
                 {
-                    string console_exe_name = this.m_solvavex_model.ConsoleModel.ConsoleShortName;
-
                     foreach (string file in file_browser.FileNames)
                     {                      
                         FileInfo file_info = new FileInfo(file);
