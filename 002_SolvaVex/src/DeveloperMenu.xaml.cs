@@ -16,7 +16,7 @@ namespace SolvaVex
     {
         private SolvaVexModel m_solvavex_model;
         private UpdateConsoleApp m_update_console_app_view;
-        private UpdateConsoleFirmware m_update_comsole_firmware_view;
+        private UpdateConsoleFirmware m_update_console_firmware_view;
         
         /// <summary>
         /// The handlers are attached before the view is built. ShowMessageBox marshals through the
@@ -72,13 +72,13 @@ namespace SolvaVex
         
         void ShowMessageBox(string message)
         {
-            CustomMessageBox.ButtonColour mesage_box_colour = new CustomMessageBox.ButtonColour(m_solvavex_model.ConsoleModel.ConsoleColour,
+            CustomMessageBox.ButtonColour message_box_colour = new CustomMessageBox.ButtonColour(m_solvavex_model.ConsoleModel.ConsoleColour,
                     m_solvavex_model.ConsoleModel.ConsoleButtonOverColour,
                     m_solvavex_model.ConsoleModel.ConsoleButtonFocusColour);
             // Invoke blocks the raising thread until the box is closed.
             this.Dispatcher.Invoke(() =>
             {
-                CustomMessageBox.Show("Developer Menu", message, mesage_box_colour, CustomMessageBox.MessageBoxType.Ok);
+                CustomMessageBox.Show("Developer Menu", message, message_box_colour, CustomMessageBox.MessageBoxType.Ok);
             });
         }
 
@@ -104,13 +104,13 @@ namespace SolvaVex
             update_console_firmware_view_button.IsChecked = true;
             update_console_app_view_button.IsChecked = false;
 
-            if (m_update_comsole_firmware_view == null)
+            if (m_update_console_firmware_view == null)
             {
-                m_update_comsole_firmware_view = new UpdateConsoleFirmware(m_solvavex_model);
-                m_update_comsole_firmware_view.Width = content_control.Width;
-                m_update_comsole_firmware_view.Height = content_control.Height;
+                m_update_console_firmware_view = new UpdateConsoleFirmware(m_solvavex_model);
+                m_update_console_firmware_view.Width = content_control.Width;
+                m_update_console_firmware_view.Height = content_control.Height;
             }
-            content_control.Content = m_update_comsole_firmware_view;
+            content_control.Content = m_update_console_firmware_view;
         }
     }
 }

@@ -43,13 +43,13 @@ namespace SolvaVex
 
         private void ShowMessageBox(string message)
         {
-            CustomMessageBox.ButtonColour mesage_box_colour = new CustomMessageBox.ButtonColour(
+            CustomMessageBox.ButtonColour message_box_colour = new CustomMessageBox.ButtonColour(
                     m_solvavex_model.ConsoleModel.ConsoleColour,
                     m_solvavex_model.ConsoleModel.ConsoleButtonOverColour,
                     m_solvavex_model.ConsoleModel.ConsoleButtonFocusColour
                 );
 
-            Action create_message_box = () => { CustomMessageBox.Show("Developer Menu", message, mesage_box_colour, CustomMessageBox.MessageBoxType.Ok); };
+            Action create_message_box = () => { CustomMessageBox.Show("Developer Menu", message, message_box_colour, CustomMessageBox.MessageBoxType.Ok); };
             // Invoke runs the dialog on this control's dispatcher thread and blocks the caller
             // until the user closes it, because Show waits on ShowDialog.
             Dispatcher.Invoke(create_message_box);
