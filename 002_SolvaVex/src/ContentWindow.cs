@@ -88,11 +88,11 @@ namespace SolvaVex
         /// <summary>
         /// Opens the system information menu.
         /// </summary>
-        public void OpenSystemInfo(SolvaVexModel solvavex_model, string quantum_3_app_path)
+        public void OpenSystemInfo(SolvaVexModel solvavex_model, string quantum_app_path)
         {
             if (m_system_information == null)
             {
-                m_system_information = new SystemInformation(solvavex_model,quantum_3_app_path);
+                m_system_information = new SystemInformation(solvavex_model,quantum_app_path);
                 m_system_information.RequestApplicationRestart += OnRequestApplicationRestart;
             }
             SetContentView(m_system_information);
